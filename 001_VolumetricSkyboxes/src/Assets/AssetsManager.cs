@@ -1,0 +1,47 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+namespace VolumetricSkyboxes.Assets;
+
+[ConfigureSingleton(SingletonFlags.DestroyDuplicates)]
+public class AssetsManager : MonoSingleton<AssetsManager>
+{
+    private const BindingFlags Flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
+
+    /// <summary>
+    /// Scans every type's static fields, public or not.
+    /// </summary>
+    public void RegisterPrefabs(Assembly assembly)
+    {
+        foreach (var type in assembly.GetTypes())
+            CheckType(type);
+    }
+
+    private static void CheckType(IReflect type)
+    {
+        type.GetFields(Flags).ToList().ForEach(ProcessField);
+    }
+
+    private static void ProcessField(FieldInfo field)
+    {
+        // Only static, non-array UnityEngine.Object fields qualify.
+        if (field.FieldType.IsArray 
+            || !typeof(Object).IsAssignableFrom(field.FieldType) 
+            || !field.IsStatic) 
+            return;
+
+        var arg = field.GetCustomAttribute<AddressableAsset>();
+
+        if (arg is not null)
+        {
+            // Always loaded as a GameObject, then converted; the field stays unset until the load
+            // completes.
+            Addressables.LoadAssetAsync<GameObject>(arg.Path).Completed += value =>
+            {
+                field.SetValue(null, System.Convert.ChangeType(value.Result, arg.AssetType));
+            };
+        }
+    }
+}
