@@ -1,7 +1,6 @@
 using System.Linq;
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.Rendering;
 using ULTRAKILL.Portal;
 using VolumetricSkyboxes.Utils;
 

@@ -74,5 +74,14 @@ public class VolumetricSkyboxesBootstrap : MonoSingleton<VolumetricSkyboxesBoots
     });
     
     Instantiate(portalsHack);
+    ApplyMuteSetting();
+  }
+
+  /// <summary>
+  /// Silences the skyboxes' mixer while the mute setting is on.
+  /// </summary>
+  public void ApplyMuteSetting() {
+    bool muted = PrefsManager.Instance.GetBoolLocal("cyberGrind.volumetricSkyboxes.muteSounds");
+    skyboxesSound.SetFloat("SkyboxesVolume", muted ? -80f : 0f);
   }
 }

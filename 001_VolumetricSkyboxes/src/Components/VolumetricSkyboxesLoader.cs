@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ULTRAKILL.Portal;
 using UnityEngine;
-using Playlist;
 using VolumetricSkyboxes.Collections;
 using VolumetricSkyboxes.Utils;
 using VolumetricSkyboxes.Components.SkyboxPipeline;

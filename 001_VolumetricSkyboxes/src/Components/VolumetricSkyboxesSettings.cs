@@ -39,7 +39,8 @@ namespace VolumetricSkyboxes.Components
             RegisterToggle(
                 "cyberGrind.volumetricSkyboxes.muteSounds",
                 false,
-                muteSoundsToggle
+                muteSoundsToggle,
+                () => { VolumetricSkyboxesBootstrap.Instance.ApplyMuteSetting(); }
             );
 
             RegisterToggle(
@@ -60,11 +61,12 @@ namespace VolumetricSkyboxes.Components
             // assignment is not written back.
             toggle.isOn = PrefsManager.Instance.GetBoolLocal(key, fallback);
 
-            // Later changes are only persisted. The post action runs once, here, and is not
-            // attached to the change event.
+            // Later changes are persisted, then the post action applies them; it also runs once,
+            // here, for the stored value.
             toggle.onValueChanged.AddListener((value) => 
             {
                 PrefsManager.Instance.SetBoolLocal(key, value);
+                postAction?.Invoke();
             });
 
             postAction?.Invoke();

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Logger = BepInEx.Logging.Logger;
 using VolumetricSkyboxes.Components;
-using VolumetricSkyboxes.Helpers;
 using VolumetricSkyboxes.Utils;
 // ReSharper disable InconsistentNaming
 // ReSharper disable PossibleNullReferenceException

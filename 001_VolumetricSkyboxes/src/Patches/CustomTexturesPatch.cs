@@ -3,7 +3,6 @@ using UnityEngine;
 using Logger = BepInEx.Logging.Logger;
 using System.Collections.Generic;
 using VolumetricSkyboxes.Components;
-using VolumetricSkyboxes.Helpers;
 using VolumetricSkyboxes.Resources;
 using VolumetricSkyboxes.Utils;
 using System.IO;

@@ -107,7 +107,7 @@ public class PortalManagerV2Patch
         var portalCamProp = AccessTools.Field(typeof(VolumetricSkyboxesPlugin), "PortalCamera");
 
         return new CodeMatcher(instructions)
-            .MatchForward(false,
+            .MatchStartForward(
                 new CodeMatch(OpCodes.Ldloc_0),
                 new CodeMatch(OpCodes.Ldfld, mainCamField)
             )
