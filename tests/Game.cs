@@ -49,16 +49,31 @@ internal static class Game
     public static void Click(string button) => Find<UnityEngine.UI.Button>(button).onClick.Invoke();
 
     /// <summary>
+    /// The browser entry at this place on the current page.
+    /// </summary>
+    public static VolumetricSkyboxes.Components.VolumetricSkyboxEntry Entry(int index) =>
+        Named("Items").transform.GetChild(index).GetComponent<VolumetricSkyboxes.Components.VolumetricSkyboxEntry>();
+
+    /// <summary>
+    /// Turns the skybox at this place of the browser on or off, as a click on its entry does.
+    /// </summary>
+    public static void Toggle(int index = 0)
+    {
+        Entry(index).button.onClick.Invoke();
+        Engine.RunFrames(1);
+    }
+
+    /// <summary>
     /// Writes a skybox file whose prefab holds an ArenaAnchor and the given children; returns its guid.
     /// </summary>
-    public static string SkyboxFile(string name, string children = "", string data = "", string assets = "", string folder = "")
+    public static string SkyboxFile(string name, string children = "", string data = "", string assets = "", string folder = "", string anchor = "0")
     {
         string guid = Guid.NewGuid().ToString();
         string bundle = $$"""
             { "assets": [
               { "type": "VolumetricSkyboxes.VolumetricSkyboxData", "name": "{{name}}", "fields": { "prefab": { "ref": 1 }, "title": "{{name}}" {{data}} } },
               { "id": 1, "type": "GameObject", "name": "{{name}}", "children": [
-                { "type": "GameObject", "name": "ArenaAnchor", "position": { "x": 0, "y": 25, "z": 60 } } {{children}} ] } {{assets}} ] }
+                { "type": "GameObject", "name": "ArenaAnchor", "position": { "x": {{anchor}}, "y": 25, "z": 60 } } {{children}} ] } {{assets}} ] }
             """;
         Directory.CreateDirectory(Path.Combine(SkyboxesFolder, folder));
         using ZipArchive zip = ZipFile.Open(Path.Combine(SkyboxesFolder, folder, name + ".skybox"), ZipArchiveMode.Create);

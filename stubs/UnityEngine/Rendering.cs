@@ -81,6 +81,8 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
+        private Texture2D() { }
+
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             this.width = width;
