@@ -48,7 +48,7 @@ public class EventsAndCreditsTests
         Engine.RunFrames(1);
         ExplodeUponContact[] plushies = Object.FindObjectsOfType<ExplodeUponContact>();
         Assert.Equal(3, plushies.Length);
-        Assert.All(plushies, p => Assert.True(Vector3.Distance(p.transform.position, player) < 2));
+        Assert.All(plushies, p => Assert.True((p.transform.position - player).magnitude < 2));
 
         for (int i = 0; i < 11; i++)
             Game.Click("CreditsButton");

@@ -80,13 +80,12 @@ public class MovingPlatform : MonoBehaviour
     }
 }
 
-public enum LMD { Environment, Enemies }
+public enum LMD { Environment }
 
 public static class LayerMaskDefaults
 {
-    /// <summary>Environment: layers 8 and 24; enemies: layers 10 and 11.</summary>
-    public static bool IsMatchingLayer(int layer, LMD mask) =>
-        mask == LMD.Environment ? layer == 8 || layer == 24 : layer == 10 || layer == 11;
+    /// <summary>Environment: layers 8 and 24.</summary>
+    public static bool IsMatchingLayer(int layer, LMD mask) => mask == LMD.Environment && (layer == 8 || layer == 24);
 }
 
 public class HurtZone : MonoBehaviour { }

@@ -7,16 +7,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
 
-        public BepInPlugin(string guid, string name, string version)
-        {
-            GUID = guid;
-            Name = name;
-            Version = version;
-        }
+        public BepInPlugin(string guid, string name, string version) => Name = name;
     }
 
     /// <summary>The loader creates the plug-in's class as a component of a kept object of its own.</summary>
@@ -36,10 +29,9 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName { get; }
-        public ManualLogSource(string sourceName) => SourceName = sourceName;
-        public void LogInfo(object data) => Debug.Log($"[Info   :{SourceName}] {data}");
-        public void LogError(object data) => Debug.LogError($"[{SourceName}] {data}");
+        private readonly string _sourceName;
+        public ManualLogSource(string sourceName) => _sourceName = sourceName;
+        public void LogInfo(object data) => Debug.Log($"[Info   :{_sourceName}] {data}");
     }
 
     public static class Logger

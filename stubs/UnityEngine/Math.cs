@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -83,8 +82,6 @@ namespace UnityEngine
         private float[,] M => _m ??= new float[4, 4];
 
         public float this[int row, int column] { get => M[row, column]; set => M[row, column] = value; }
-
-        public static Matrix4x4 identity => Basis(new Vector3(1, 0, 0), Vector3.up, Vector3.forward);
 
         internal static Matrix4x4 Basis(Vector3 r, Vector3 u, Vector3 f)
         {
