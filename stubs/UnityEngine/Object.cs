@@ -104,7 +104,7 @@ namespace UnityEngine
             if (_active == value) return;
             bool before = activeInHierarchy;
             _active = value;
-            if (before != activeInHierarchy) Engine.SetHierarchyActive(this, !before);
+            if (before != activeInHierarchy) Engine.Activate(this);
         }
 
         public bool CompareTag(string value) => tag == value;
@@ -241,7 +241,7 @@ namespace UnityEngine
                 position = pos;
                 rotation = rot;
             }
-            if (before != gameObject.activeInHierarchy) Engine.SetHierarchyActive(gameObject, !before);
+            if (before != gameObject.activeInHierarchy) Engine.Activate(gameObject);
         }
 
         public Transform Find(string path)
