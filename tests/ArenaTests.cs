@@ -13,7 +13,8 @@ public class ArenaTests
         , { "type": "GameObject", "name": "Hazard", "components": [ { "type": "Collider" }, { "type": "HurtZone" },
             { "type": "MeshRenderer", "fields": { "isPartOfStaticBatch": true } } ] }
         , { "type": "GameObject", "name": "Sound", "components": [ { "type": "AudioSource" } ] }
-        , { "type": "GameObject", "name": "Glow", "layer": 31, "components": [ { "type": "Light" } ] }
+        , { "type": "GameObject", "name": "Glow", "layer": 31, "components": [ { "type": "Light", "fields": { "cullingMask": -2147483648 } } ] }
+        , { "type": "GameObject", "name": "Lamp", "components": [ { "type": "Light" } ] }
         , { "type": "GameObject", "name": "Portal", "position": { "x": 0, "y": 1.5, "z": 5 },
             "components": [ { "type": "ULTRAKILL.Portal.Portal", "fields": { "exit": { "ref": 5 } } } ] }
         , { "type": "GameObject", "name": "Exit", "position": { "x": 100, "y": 0, "z": 0 }, "components": [ { "id": 5, "type": "Transform" } ] }
@@ -51,7 +52,8 @@ public class ArenaTests
         Assert.Same(VolumetricSkyboxesBootstrap.Instance.skyboxesMixerGroup, sky.GetComponentInChildren<AudioSource>().outputAudioMixerGroup);
         Assert.Equal((RenderingUtils.SandboxGrabbableLayer, RenderingUtils.SpecialLightingLayer),
             (hazard.layer, sky.transform.Find("Glow").gameObject.layer));
-        Assert.Equal(RenderingUtils.SandboxGrabbableMask, sky.GetComponentInChildren<Light>().cullingMask);
+        Assert.Equal((RenderingUtils.SpecialLightingLayerMask, RenderingUtils.SandboxGrabbableMask),
+            (sky.transform.Find("Glow").GetComponent<Light>().cullingMask, sky.transform.Find("Lamp").GetComponent<Light>().cullingMask));
     }
 
     [Fact]
@@ -176,13 +178,13 @@ public class ArenaTests
     {
         GameObject sky = Spawn();
         var lamp = new GameObject("Lamp").AddComponent<Light>();
-        Assert.Equal(~RenderingUtils.BackgroundLayersMask, Object.Instantiate(lamp).cullingMask);
+        Assert.Equal(~RenderingUtils.BackgroundLayersMask, Object.Instantiate(lamp, Vector3.zero, Quaternion.identity).cullingMask);
         sky.GetComponentInChildren<RandomInstantiate>().PerformTheAction();
         GameObject created = Game.Field<System.Collections.Generic.List<GameObject>>(sky.GetComponentInChildren<RandomInstantiate>(), "createdObjects")[0];
         Assert.Equal(RenderingUtils.SandboxGrabbableLayer, created.layer);
         Assert.Same(VolumetricSkyboxesBootstrap.Instance.skyboxesMixerGroup, created.GetComponent<AudioSource>().outputAudioMixerGroup);
 
         Game.Load("Level 0-1");
-        Assert.Equal(-1, Object.Instantiate(new GameObject("Lamp").AddComponent<Light>()).cullingMask);
+        Assert.Equal(-1, Object.Instantiate(new GameObject("Lamp").AddComponent<Light>(), Vector3.zero, Quaternion.identity).cullingMask);
     }
 }

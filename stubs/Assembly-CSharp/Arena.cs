@@ -11,8 +11,9 @@ public static class SceneHelper
     public static string CurrentScene { get; private set; }
 
     /// <summary>Builds the named scene: the arena "Endless", or any other name for a plain level with the player.</summary>
-    public static void LoadScene(string name) => Engine.LoadScene(CurrentScene = name, () =>
+    public static void LoadScene(string name) => Engine.LoadScene(() =>
     {
+        CurrentScene = name;
         System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Directory.GetParent(Application.dataPath).FullName, "Preferences"));
         var player = new GameObject("Player") { tag = "Player" };
         player.AddComponent<Collider>();
@@ -137,9 +138,9 @@ public class EndlessGrid : MonoBehaviour
 
 public class FinalDoorOpener : MonoBehaviour
 {
-    public bool opened;
-
-    private void OnEnable() => opened = true;
+    private void OnEnable()
+    {
+    }
 }
 
 /// <summary>The arena's fog settings, applied to the render settings.</summary>

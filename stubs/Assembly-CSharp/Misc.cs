@@ -7,13 +7,12 @@ using UnityEngine;
 public abstract class PortalCaster : MonoBehaviour
 {
     public PhysicsCastResult hit;
-    public PhysicsCastResult[] hits;
     public PortalTraversalV2[] traversals;
 
     protected void CastRay() =>
         PortalPhysicsV2.Raycast(transform.position, transform.forward, 1000f, -1, out hit, out traversals, out _, QueryTriggerInteraction.Ignore);
 
-    protected void CastAll() => hits = PortalPhysicsV2.PortalCastAll(new Raycast(), new PortalCastStateV2
+    protected void CastAll() => PortalPhysicsV2.PortalCastAll(new Raycast(), new PortalCastStateV2
     {
         origin = transform.position, direction = transform.forward, maxDistance = 1000f, layerMask = -1,
         queryTriggerInteraction = QueryTriggerInteraction.Ignore

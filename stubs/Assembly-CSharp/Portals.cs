@@ -8,9 +8,9 @@ using UnityEngine;
 namespace ULTRAKILL.Portal
 {
     [Flags]
-    public enum PortalTravellerFlags { None = 0, Player = 1, PlayerCopy = 2, Enemy = 4, Other = 8 }
+    public enum PortalTravellerFlags { Player = 1, PlayerCopy = 2, Enemy = 4, Other = 8 }
 
-    public enum PortalTravellerType { Player, Enemy, Other, BackgroundCamera }
+    public enum PortalTravellerType { BackgroundCamera = 3 }
 
     public struct PortalHandle
     {
@@ -89,12 +89,8 @@ namespace ULTRAKILL.Portal
 
     public class PortalRender
     {
-        internal Camera mainCamera, portalCamera;
-
         public void Setup(PortalScene scene, Camera main, Camera portal)
         {
-            mainCamera = main;
-            portalCamera = portal;
         }
     }
 
@@ -190,15 +186,12 @@ namespace ULTRAKILL.Portal
 
 public struct PhysicsCastResult
 {
-    public Vector3 point;
     public float distance;
     public Collider collider;
 }
 
 public struct PortalTraversalV2
 {
-    public ULTRAKILL.Portal.Portal portal;
-    public Vector3 entrancePoint;
 }
 
 public class PortalCastStateV2
@@ -222,7 +215,7 @@ public class Raycast : ICastable
     {
         bool found = Physics.Raycast(state.origin, state.direction, out RaycastHit raycastHit, state.maxDistance, state.layerMask,
             state.queryTriggerInteraction);
-        hit = new PhysicsCastResult { point = raycastHit.point, distance = raycastHit.distance, collider = raycastHit.collider };
+        hit = new PhysicsCastResult { distance = raycastHit.distance, collider = raycastHit.collider };
         return found;
     }
 
@@ -274,7 +267,7 @@ public static class PortalPhysicsV2
             }
             ULTRAKILL.Portal.Portal.Crosses(portal.transform.position, portal.transform.rotation, portal.size, segment.origin, end, out float fraction);
             Vector3 entrance = segment.origin + (end - segment.origin) * fraction;
-            traversals.Add(new PortalTraversalV2 { portal = portal, entrancePoint = entrance });
+            traversals.Add(new PortalTraversalV2());
             Matrix4x4 enterToExit = portal.EnterToExit;
             segment.maxDistance -= limit * fraction;
             segment.direction = enterToExit.MultiplyVector(segment.direction);

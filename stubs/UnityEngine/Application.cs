@@ -57,21 +57,18 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
-        public string name { get; }
-        internal Scene(string name) => this.name = name;
         public GameObject[] GetRootGameObjects() => Engine.Roots.Where(r => !r.persistent).ToArray();
     }
 
     public static class SceneManager
     {
-        internal static Scene active;
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static Scene GetActiveScene() => active;
-        internal static void Loaded() => sceneLoaded?.Invoke(active, LoadSceneMode.Single);
+        public static Scene GetActiveScene() => new Scene();
+        internal static void Loaded() => sceneLoaded?.Invoke(new Scene(), LoadSceneMode.Single);
     }
 }
 

@@ -6,11 +6,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum LightType { Spot, Directional, Point }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum LightType { Directional = 1, Point = 2 }
     public enum TextureFormat { RGBA32 = 4 }
-    public enum FilterMode { Point, Bilinear }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum FilterMode { Point }
+    public enum QueryTriggerInteraction { Ignore = 1 }
 
     public class Camera : Behaviour
     {
@@ -26,7 +26,6 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public RenderTexture targetTexture { get; set; }
         internal RenderBuffer[] colorBuffers;
-        internal RenderBuffer depthBuffer;
 
         public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
         public static Camera[] allCameras => Engine.FindAll(typeof(Camera), false).Cast<Camera>().Where(c => c.enabled).ToArray();
@@ -34,7 +33,6 @@ namespace UnityEngine
         public void SetTargetBuffers(RenderBuffer[] colorBuffer, RenderBuffer depthBuffer)
         {
             colorBuffers = colorBuffer;
-            this.depthBuffer = depthBuffer;
         }
 
         /// <summary>OnPreCull on the camera's scripts, Camera.onPreRender, then OnPostRender.</summary>
@@ -101,15 +99,12 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public RenderBuffer colorBuffer => new RenderBuffer(this, false);
-        public RenderBuffer depthBuffer => new RenderBuffer(this, true);
+        public RenderBuffer colorBuffer => new RenderBuffer();
+        public RenderBuffer depthBuffer => new RenderBuffer();
     }
 
     public struct RenderBuffer
     {
-        internal readonly RenderTexture texture;
-        internal readonly bool depth;
-        internal RenderBuffer(RenderTexture texture, bool depth) { this.texture = texture; this.depth = depth; }
     }
 
     public class Sprite : Object
@@ -143,7 +138,6 @@ namespace UnityEngine
 
     public struct ContactPoint
     {
-        public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public Collider otherCollider { get; set; }
     }
@@ -155,7 +149,6 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point;
         public float distance;
         public Collider collider;
     }
@@ -182,7 +175,7 @@ namespace UnityEngine
                     near = Math.Max(near, Math.Min(t1, t2));
                     far = Math.Min(far, Math.Max(t1, t2));
                 }
-                if (near <= far && near < hit.distance) hit = new RaycastHit { point = origin + direction * near, distance = near, collider = c };
+                if (near <= far && near < hit.distance) hit = new RaycastHit { distance = near, collider = c };
             }
             return hit.collider != null;
         }
