@@ -120,14 +120,14 @@ public class ArenaTests
         PortalManagerV2.Instance.AddTraveller(new GameObject().AddComponent<BackgroundCamera>());
         Game.Toggle();
         Engine.RunFrames(1);
-        Assert.Empty(Game.Field<System.Collections.IList>(PortalManagerV2.Instance, "travellers"));
-        Assert.Empty(Game.Field<System.Collections.IList>(PortalManagerV2.Instance, "portalComponents"));
-        Assert.Null(Game.Field<object>(NewMovement.Instance, "portalAwareCollider"));
+        Assert.Empty(PortalManagerV2.Instance.GetPrivate<System.Collections.IList>("travellers"));
+        Assert.Empty(PortalManagerV2.Instance.GetPrivate<System.Collections.IList>("portalComponents"));
+        Assert.Null(NewMovement.Instance.GetPrivate<object>("portalAwareCollider"));
 
         Game.Load("Level 0-1");
         PortalManagerV2.Instance.AddTraveller(new GameObject().AddComponent<BackgroundCamera>());
-        Assert.Single(Game.Field<System.Collections.IList>(PortalManagerV2.Instance, "travellers"));
-        Assert.NotNull(Game.Field<object>(NewMovement.Instance, "portalAwareCollider"));
+        Assert.Single(PortalManagerV2.Instance.GetPrivate<System.Collections.IList>("travellers"));
+        Assert.NotNull(NewMovement.Instance.GetPrivate<object>("portalAwareCollider"));
     }
 
     [Theory]
@@ -159,14 +159,14 @@ public class ArenaTests
         Spawn();
         PostProcessV2_Handler handler = PostProcessV2_Handler.Instance;
         Camera prepared = null;
-        Camera.CameraCallback record = cam => { if (cam == Background) prepared = Game.Field<Camera>(handler, "preparedCamera"); };
+        Camera.CameraCallback record = cam => { if (cam == Background) prepared = handler.GetPrivate<Camera>("preparedCamera"); };
         Camera.onPreRender += record;
         Engine.RunFrames(1);
         Camera.onPreRender -= record;
 
         Assert.NotSame(Background, prepared);
-        Assert.Same(Game.Field<RenderBuffer[]>(handler, "buffers"), Background.colorBuffers);
-        Assert.Same(Background, Game.Field<Camera>(PortalManagerV2.Instance, "preRenderCamera"));
+        Assert.Same(handler.GetPrivate<RenderBuffer[]>("buffers"), Background.colorBuffers);
+        Assert.Same(Background, PortalManagerV2.Instance.GetPrivate<Camera>("preRenderCamera"));
         Assert.Equal(RenderingUtils.BackgroundLayersMask, Game.Find<Camera>("Fake Camera").cullingMask);
 
         Game.Load("Level 0-1");
@@ -180,7 +180,7 @@ public class ArenaTests
         var lamp = new GameObject("Lamp").AddComponent<Light>();
         Assert.Equal(~RenderingUtils.BackgroundLayersMask, Object.Instantiate(lamp, Vector3.zero, Quaternion.identity).cullingMask);
         sky.GetComponentInChildren<RandomInstantiate>().PerformTheAction();
-        GameObject created = Game.Field<System.Collections.Generic.List<GameObject>>(sky.GetComponentInChildren<RandomInstantiate>(), "createdObjects")[0];
+        GameObject created = sky.GetComponentInChildren<RandomInstantiate>().GetPrivate<System.Collections.Generic.List<GameObject>>("createdObjects")[0];
         Assert.Equal(RenderingUtils.SandboxGrabbableLayer, created.layer);
         Assert.Same(VolumetricSkyboxesBootstrap.Instance.skyboxesMixerGroup, created.GetComponent<AudioSource>().outputAudioMixerGroup);
 

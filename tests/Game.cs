@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using HarmonyLib;
 using UnityEngine;
 using VolumetricSkyboxes;
 
@@ -44,8 +43,6 @@ internal static class Game
 
     public static GameObject Named(string name) => UnityEngine.Object.FindObjectsOfType<GameObject>(true).First(g => g.name == name);
 
-    public static T Field<T>(object target, string name) => Traverse.Create(target).Field(name).GetValue<T>();
-    public static T Property<T>(object target, string name) => Traverse.Create(target).Property(name).GetValue<T>();
     public static void Click(string button) => Find<UnityEngine.UI.Button>(button).onClick.Invoke();
 
     /// <summary>

@@ -5,6 +5,7 @@ using UnityEngine.Audio;
 using VolumetricSkyboxes.Assets;
 using VolumetricSkyboxes.Components;
 using VolumetricSkyboxes.UI;
+using VolumetricSkyboxes.Utils;
 using Xunit;
 
 public class TerminalTests
@@ -17,7 +18,7 @@ public class TerminalTests
     private const string TextureAssets = """, { "id": 7, "type": "Material", "name": "SkyMat" }, { "id": 8, "type": "Texture2D", "name": "Base" }""";
 
     private static void Press(string toggle) => Game.Find<ControllerPointerToggle>(toggle).GetComponent<ControllerPointer>().OnPressed.Invoke();
-    private static Material[] GridMaterials => Game.Field<Material[]>(Game.Find<CustomTextures>(), "gridMaterials");
+    private static Material[] GridMaterials => Game.Find<CustomTextures>().GetPrivate<Material[]>("gridMaterials");
 
     private static class Holder
     {
@@ -100,7 +101,7 @@ public class TerminalTests
 
         var mine = new Texture2D(4, 4, TextureFormat.RGBA32, false);
         CustomTextures textures = Game.Find<CustomTextures>();
-        Game.Field<Dictionary<string, Texture2D>>(textures, "imageCache")["mine"] = mine;
+        textures.GetPrivate<Dictionary<string, Texture2D>>("imageCache")["mine"] = mine;
         HarmonyLib.Traverse.Create(textures).Field("currentEditMode").SetValue(1);
         textures.SetTexture("mine");
         Assert.Equal("Base", GridMaterials[0].mainTexture.name);
