@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace VolumetricSkyboxes
 {
@@ -53,11 +52,6 @@ namespace VolumetricSkyboxes
         public float fogMinimum;
         public float fogMaximum;
 
-        /// <summary>
-        /// FormerlySerializedAs makes assets saved under the old name "fogColor" load their value
-        /// into this field.
-        /// </summary>
-        [FormerlySerializedAs("fogColor")]
         [Space(height: 10)]
         [Header("Grid Textures")]
         public Texture2D baseGridTexture;

@@ -50,11 +50,6 @@ namespace UnityEngine
     public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 }
 
-namespace UnityEngine.Serialization
-{
-    public class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string oldName) { } }
-}
-
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single }
