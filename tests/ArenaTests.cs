@@ -83,6 +83,7 @@ public class ArenaTests
         Assert.Same(main.transform, Background.transform.parent);
         Assert.Equal((main.depth - 1, RenderingUtils.BackgroundLayersMask, 0), (Background.depth, Background.cullingMask, main.cullingMask & RenderingUtils.BackgroundLayersMask));
         Assert.Equal((90f, 1f, 9000f), (Background.fieldOfView, Background.nearClipPlane, Background.farClipPlane));
+        Assert.Equal((CameraClearFlags.Depth, CameraClearFlags.Skybox), (main.clearFlags, Background.clearFlags));
         Assert.Same(Background, VolumetricSkyboxesPlugin.PortalCamera);
     }
 

@@ -24,6 +24,8 @@ public class TerminalTests
     {
         [AddressableAsset("tests/prefab", typeof(GameObject))]
         public static GameObject Prefab;
+        [AddressableAsset("tests/material", typeof(Material))]
+        public static Material Material;
     }
 
     [Fact]
@@ -58,11 +60,13 @@ public class TerminalTests
     public void RegisteredAddressablesFillMarkedFieldsOnceLoaded()
     {
         var prefab = new GameObject("Prefab");
+        var material = new Material();
         Addressables.Register("tests/prefab", prefab);
+        Addressables.Register("tests/material", material);
         AssetsManager.Instance.RegisterPrefabs(typeof(Holder).Assembly);
         Assert.Null(Holder.Prefab);
         Engine.RunFrames(1);
-        Assert.Same(prefab, Holder.Prefab);
+        Assert.Equal((prefab, material), (Holder.Prefab, Holder.Material));
     }
 
     [Fact]

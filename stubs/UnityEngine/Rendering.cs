@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum CameraClearFlags { Skybox = 1, Depth = 3 }
     public enum LightType { Directional = 1, Point = 2 }
     public enum TextureFormat { RGBA32 = 4 }
     public enum FilterMode { Point }

@@ -3,7 +3,7 @@ using System;
 namespace VolumetricSkyboxes.Assets;
 
 /// <summary>
-/// Marks a static field to be filled from Path, converted to AssetType.
+/// Marks a static field to be filled from Path with the asset of AssetType that it holds.
 /// </summary>
 [AttributeUsage(AttributeTargets.Field)]
 public class AddressableAsset : Attribute

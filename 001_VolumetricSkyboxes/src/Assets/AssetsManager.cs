@@ -36,11 +36,11 @@ public class AssetsManager : MonoSingleton<AssetsManager>
 
         if (arg is not null)
         {
-            // Always loaded as a GameObject, then converted; the field stays unset until the load
+            // Loaded as whatever asset the path holds; the field stays unset until the load
             // completes.
-            Addressables.LoadAssetAsync<GameObject>(arg.Path).Completed += value =>
+            Addressables.LoadAssetAsync<Object>(arg.Path).Completed += value =>
             {
-                field.SetValue(null, System.Convert.ChangeType(value.Result, arg.AssetType));
+                field.SetValue(null, value.Result);
             };
         }
     }

@@ -69,10 +69,11 @@ namespace VolumetricSkyboxes.Components
 
         public void ReloadSkyboxes()
         {
-            // Files are reloaded before the cache is cleared so the next icon and container loads
+            // Files are reloaded before the caches are cleared so the next icon and container loads
             // see the new files.
             _skyboxesManager.ReloadSkyboxes();
             _skyboxesManager.ClearCache();
+            _spriteCache.Clear();
             Rebuild(true);
         }
 

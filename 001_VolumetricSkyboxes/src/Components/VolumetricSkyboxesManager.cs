@@ -108,6 +108,8 @@ namespace VolumetricSkyboxes.Components
             Destroy(go);
             _parallaxComponents.Remove(guid);
             _skyboxObjects.Remove(guid);
+            if (_skyboxes.Count > 0)
+                SetClipPlanes();
             
             _textureManager.ChangePanorama();
             _textureManager.ChangeGridTextures();
@@ -173,8 +175,8 @@ namespace VolumetricSkyboxes.Components
             if (cam == null)
                 return;
             
-            // Min and Max throw on an empty sequence; this is only called right after an add, so
-            // the collection is never empty here.
+            // Min and Max throw on an empty sequence; callers make sure at least one skybox is
+            // active.
             cam.nearClipPlane = _skyboxes.Values.Min((entry) => entry.Data.NearClipPlane);
             cam.farClipPlane = _skyboxes.Values.Max((entry) => entry.Data.FarClipPlane);
         }

@@ -58,9 +58,10 @@ public class CameraControllerPatch
         mainCam.cullingMask &= ~RenderingUtils.BackgroundLayersMask;
         _backgroundCam.cullingMask = RenderingUtils.BackgroundLayersMask;
         
-        mainCam.clearFlags = CameraClearFlags.Skybox;
-        // The background clears to a solid colour while the main camera keeps the skybox clear.
-        _backgroundCam.clearFlags = CameraClearFlags.SolidColor;
+        mainCam.clearFlags = CameraClearFlags.Depth;
+        // The background clears to the skybox; the main camera clears only depth, so it draws
+        // over the background's image instead of erasing it.
+        _backgroundCam.clearFlags = CameraClearFlags.Skybox;
         
         VolumetricSkyboxesPlugin.PortalCamera = _backgroundCam;
 
