@@ -34,16 +34,15 @@ public class VolumetricSkyboxesBootstrap : MonoSingleton<VolumetricSkyboxesBoots
     // they share its layout.
     GameObject defaultGridWrapper = customTextures.GetPrivate<GameObject>("gridWrapper");
     ShopButton skyboxButton = customTextures.GetPrivate<Button>("skyboxBtn").gameObject.GetComponent<ShopButton>();
-    GameObject defaultGridWrapper2 = customTextures.GetPrivate<GameObject>("gridWrapper");
     Transform shopWrapper = defaultGridWrapper.transform.parent;
     Transform settingsThemes = FindObjectOfType<CyberGrindSettingsNavigator>().transform.Find("Logic/Themes");
     skyboxesBrowser.transform.parent = settingsThemes;
     arenaLightingManager.transform.parent = settingsThemes;
-    browsePanel.transform.SetParent(shopWrapper.transform, false);
-    lowerPanel.transform.SetParent(shopWrapper.transform, false);
-    settingsPanel.transform.SetParent(shopWrapper.transform, false);
+    browsePanel.transform.SetParent(shopWrapper, false);
+    lowerPanel.transform.SetParent(shopWrapper, false);
+    settingsPanel.transform.SetParent(shopWrapper, false);
     var panel = lowerPanel.GetComponent<SkyboxesLowerPanel>();
-    browsePanel.gameObject.SetActive(false);
+    browsePanel.SetActive(false);
     lowerPanel.SetActive(false);
     settingsPanel.SetActive(false);
 
@@ -63,13 +62,13 @@ public class VolumetricSkyboxesBootstrap : MonoSingleton<VolumetricSkyboxesBoots
 
       browsePanel.SetActive(setActive);
       panel.buttonsGroup.SetActive(setActive);
-      defaultGridWrapper2.SetActive(!setActive && !settingsPanel.activeSelf);
+      defaultGridWrapper.SetActive(!setActive && !settingsPanel.activeSelf);
       settingsPanel.SetActive(false);
     });
 
     panel.settingsBtn.onClick.AddListener(() => {
       browsePanel.SetActive(false);
-      defaultGridWrapper2.SetActive(false);
+      defaultGridWrapper.SetActive(false);
       settingsPanel.SetActive(true);
     });
     
