@@ -34,7 +34,7 @@ public class ExplodeUponContact : MonoBehaviour {
       // Moved back along the velocity by two physics steps, so the explosion appears in front of
       // the surface rather than inside it.
       _thatExplosion = Instantiate(
-        thatExplosionTemplate, base.gameObject.transform.position - (linearVelocity * Time.fixedDeltaTime * 2),
+        thatExplosionTemplate, transform.position - (linearVelocity * Time.fixedDeltaTime * 2),
         rotation);
       
       // The explosion and the toy are destroyed together one second later.

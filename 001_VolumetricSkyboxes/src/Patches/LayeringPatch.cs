@@ -62,7 +62,7 @@ public static class LayeringPatch
     {
         // Objects under a SkyboxParallaxEffect are background scenery and keep their lights' full
         // mask.
-        if (((Component)go.transform).GetComponentInParent<SkyboxParallaxEffect>() != null) return;
+        if (go.transform.GetComponentInParent<SkyboxParallaxEffect>() != null) return;
 
         var lights = go.GetComponentsInChildren<Light>(true);
 

@@ -65,10 +65,9 @@ public static class PortalPhysicsPatch
         // The end point is the full ray length even on a hit, because this path does no portal
         // tracing. Example: origin (0,0,0), direction (0,0,2), distance 10 gives (0,0,10).
         endPoint = state.origin + state.direction * state.maxDistance;
-        int num = RaycastCastable.Cast(state, out hitInfo) ? 1 : 0;
+        __result = RaycastCastable.Cast(state, out hitInfo);
         // No portals are crossed, so traversals are always the shared empty array.
         portalTraversals = EmptyTraversals;
-        __result = num != 0;
         return false;
     }
 
@@ -88,9 +87,8 @@ public static class PortalPhysicsPatch
         }
 
         // A plain CastAll with no portal traversal; the result passes straight through.
-        PhysicsCastResult[] array = castable.CastAll(state);
-        portalTraversals = PortalPhysicsPatch.EmptyTraversals;
-        __result = array;
+        __result = castable.CastAll(state);
+        portalTraversals = EmptyTraversals;
         return false;
     }
 }
