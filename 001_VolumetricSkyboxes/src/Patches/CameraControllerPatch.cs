@@ -16,7 +16,7 @@ public class CameraControllerPatch
     private static Camera? _backgroundCam;
     [HarmonyPostfix]
     [HarmonyPatch(typeof(CameraController), "Start")]
-    [HarmonyPriority(400)]
+    [HarmonyPriority(Priority.Normal)]
     public static void CameraController_Start_Postfix(CameraController __instance)
     {
         if (SceneHelper.CurrentScene != "Endless")
