@@ -25,10 +25,10 @@ public class VolumetricSkyboxesBootstrap : MonoSingleton<VolumetricSkyboxesBoots
   [SerializeField] public AudioMixerGroup skyboxesMixerGroup;
 
   protected void Awake() {
-    Instantiate();
+    Setup();
   }
 
-  public void Instantiate() {
+  public void Setup() {
     CustomTextures customTextures = FindObjectOfType<CustomTextures>(true);
     // The private field holds the stock grid panel. The custom panels are parented beside it so
     // they share its layout.

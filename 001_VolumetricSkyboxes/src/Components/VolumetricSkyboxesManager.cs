@@ -145,7 +145,7 @@ namespace VolumetricSkyboxes.Components
             PortalUtils.SyncPortals();
         }
 
-        public void SaveTexturesEditor(Material mat)
+        public void SaveSkyboxMaterial(Material mat)
         {
             _textureManager.SaveSkyboxMaterial(mat);
         }

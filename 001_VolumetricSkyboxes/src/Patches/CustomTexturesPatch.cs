@@ -17,7 +17,7 @@ public class CustomTexturesPatch
     {
         // Runs after Start so the sky material and grid materials are already assigned when their
         // textures are saved.
-        VolumetricSkyboxesManager.Instance.SaveTexturesEditor(___skyMaterial);
+        VolumetricSkyboxesManager.Instance.SaveSkyboxMaterial(___skyMaterial);
         VolumetricSkyboxesManager.Instance.SaveOriginalGridTextures(___gridMaterials);
     }
     
