@@ -32,13 +32,13 @@ public class AssetsManager : MonoSingleton<AssetsManager>
             || !field.IsStatic) 
             return;
 
-        var arg = field.GetCustomAttribute<AddressableAsset>();
+        var attribute = field.GetCustomAttribute<AddressableAsset>();
 
-        if (arg is not null)
+        if (attribute is not null)
         {
             // Loaded as whatever asset the path holds; the field stays unset until the load
             // completes.
-            Addressables.LoadAssetAsync<Object>(arg.Path).Completed += value =>
+            Addressables.LoadAssetAsync<Object>(attribute.Path).Completed += value =>
             {
                 field.SetValue(null, value.Result);
             };

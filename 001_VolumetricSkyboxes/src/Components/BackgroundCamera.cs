@@ -49,16 +49,16 @@ public class BackgroundCamera : MonoBehaviour, IPortalTraveller {
     Vector3 origPosition = parentTransform.position;
     // The inverse is applied to the skybox instead of the camera. Moving the world the opposite
     // way keeps the camera's view continuous.
-    Matrix4x4 enterToExit = details.enterToExit.inverse;
+    Matrix4x4 exitToEnter = details.enterToExit.inverse;
 
     // Forward and up are rebuilt from the transformed axes, so any scale in the matrix cannot
     // distort the rotation.
     parentTransform.rotation = Quaternion.LookRotation(
-      enterToExit.MultiplyVector(parentTransform.rotation * Vector3.forward).normalized,
-      enterToExit.MultiplyVector(parentTransform.rotation * Vector3.up).normalized
+      exitToEnter.MultiplyVector(parentTransform.rotation * Vector3.forward).normalized,
+      exitToEnter.MultiplyVector(parentTransform.rotation * Vector3.up).normalized
     );
-    parentTransform.position = enterToExit.MultiplyPoint3x4(origPosition);
-    parent.FixComponentsPositioning(enterToExit);
+    parentTransform.position = exitToEnter.MultiplyPoint3x4(origPosition);
+    parent.FixComponentsPositioning(exitToEnter);
     Utils.PortalUtils.SyncPortals();
 
     return true;

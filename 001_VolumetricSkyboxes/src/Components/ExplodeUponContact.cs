@@ -16,14 +16,14 @@ public class ExplodeUponContact : MonoBehaviour {
     throwsLeft--;
   }
 
-  private void OnCollisionEnter(Collision cols) {
+  private void OnCollisionEnter(Collision collision) {
     // Reading contacts[0] assumes the collision has at least one contact.
-    ContactPoint contactPoint = cols.contacts[0];
-    int colidedGameObject = contactPoint.otherCollider.gameObject.layer;
+    ContactPoint contactPoint = collision.contacts[0];
+    int collidedLayer = contactPoint.otherCollider.gameObject.layer;
     
     // Fires only once, only after throwsLeft has gone below 0, and only against environment
     // layers.
-    if (!_collided && throwsLeft < 0 && LayerMaskDefaults.IsMatchingLayer(colidedGameObject, LMD.Environment)) {
+    if (!_collided && throwsLeft < 0 && LayerMaskDefaults.IsMatchingLayer(collidedLayer, LMD.Environment)) {
       foreach (Transform child in transform) {
         child.gameObject.SetActive(false);
       }

@@ -104,7 +104,7 @@ public class PortalManagerV2Patch
         // pre-render uses the portal camera set in CameraControllerPatch. The pattern must match
         // once or the matcher fails.
         var mainCamField = AccessTools.Field(typeof(PostProcessV2_Handler), "mainCam");
-        var portalCamProp = AccessTools.Field(typeof(VolumetricSkyboxesPlugin), "PortalCamera");
+        var portalCamField = AccessTools.Field(typeof(VolumetricSkyboxesPlugin), "PortalCamera");
 
         return new CodeMatcher(instructions)
             .MatchStartForward(
@@ -113,7 +113,7 @@ public class PortalManagerV2Patch
             )
             .RemoveInstructions(2)
             .Insert(
-                new CodeInstruction(OpCodes.Ldsfld, portalCamProp)
+                new CodeInstruction(OpCodes.Ldsfld, portalCamField)
             )
             .InstructionEnumeration();
     }
