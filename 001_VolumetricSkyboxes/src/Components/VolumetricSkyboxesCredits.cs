@@ -74,7 +74,7 @@ namespace VolumetricSkyboxes.Components
                     _ => lannetoPlushie
                 };
                 
-                CameraController.Instance.transform.GetPositionAndRotation(out Vector3 position, out Quaternion rotation);
+                CameraController.Instance.transform.GetPositionAndRotation(out _, out Quaternion rotation);
                 
                 Instantiate(
                     plushie,
